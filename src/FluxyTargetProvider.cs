@@ -40,27 +40,32 @@ namespace Fluxy
 
       var wmax = Screen.width;
       var hmax = Screen.height;
-      var xy = new Vector2(2, 2);
+      var xy = new Vector2(margin, margin);
+      var rowHeight = 0f;
 
       for (var i = 0; i < length; i++)
       {
-        var r = rects[indices[first + i]];
+        var r = rects[first + i];
         var w = r.z + margin;
         var h = r.w + margin;
 
         // A rectangle that would pass the screen width starts a new row at x = margin. With margin
         // 2, width 100 and two rectangles 60 wide, the first goes at x = 2. The second would end
-        // at 2 + 62 + 62 = 126, so it wraps.
+        // at 2 + 62 + 62 = 126, so it wraps. The new row starts below the tallest rectangle of the
+        // row above.
         if (xy.x + w > wmax)
         {
           xy.x = margin;
-          xy.y += h;
+          xy.y += rowHeight;
+          rowHeight = 0;
         }
+
+        rowHeight = Mathf.Max(rowHeight, h);
 
         r.x = xy.x;
         r.y = xy.y;
 
-        rects[indices[first + i]] = r;
+        rects[first + i] = r;
         xy.x += w;
       }
 
@@ -70,6 +75,11 @@ namespace Fluxy
   #endregion Packing
 
   #region Detectors
+
+  public abstract class FluxyTargetProvider : MonoBehaviour
+  {
+    public abstract List<FluxyTarget> GetTargets();
+  }
 
   [AddComponentMenu("Physics/FluXY/TargetProviders/Target Detector", 800)]
   public class FluxyTargetDetector : FluxyTargetProvider
@@ -257,16 +267,19 @@ namespace Fluxy
       if (targets == null)
         targets = new List<FluxyTarget>();
 
-      // Walks down from the last child while the child count is higher than the list length.
-      // Children without a FluxyTarget are skipped, and the walk ends once the index reaches the
-      // list length. A list that is already as long as the child count is returned without a scan.
-      for (var f = targetsParent == null ? 0 : targetsParent.childCount; f > targets.Count; f--)
+      // Walks down from the last child to pick up the children added since the last call.
+      // Children without a FluxyTarget are skipped, and the walk ends at the first target that the
+      // list already holds.
+      for (var f = targetsParent == null ? 0 : targetsParent.childCount; f > 0; f--)
       {
         var go = targetsParent.GetChild(f - 1).gameObject;
         var target = go.GetComponent<FluxyTarget>();
 
         if (target == null)
           continue;
+
+        if (targets.Contains(target))
+          break;
 
         targets.Add(target);
       }
