@@ -114,6 +114,8 @@ namespace Fluxy
       // Covers calls that come after OnValidate, or before Awake has run.
       if (colliders == null)
         colliders = new Collider[maxColliders];
+      if (targets == null)
+        targets = new List<FluxyTarget>();
 
       var area = new Bounds(transform.position, size);
       targets.Clear();

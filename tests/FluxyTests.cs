@@ -47,6 +47,11 @@ namespace Fluxy.Tests
       detector.maxColliders = 1;
       detector.OnValidate();
       Assert.Single(detector.GetTargets());
+
+      // A provider on an inactive object is asked before its Awake has run.
+      var asleep = new GameObject("inactive detector");
+      asleep.SetActive(false);
+      Assert.Empty(asleep.AddComponent<FluxyTargetDetector>().GetTargets());
     }
 
     [Fact]

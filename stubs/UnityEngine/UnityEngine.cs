@@ -1,6 +1,6 @@
 // A plain stand-in for the Unity engine, not the engine: only the members that src/, example/ and
 // tests/ call, so that the scripts build and run outside Unity. GameObject.AddComponent calls the
-// new component's Awake, as the engine does. Physics.OverlapBoxNonAlloc is axis-aligned: its
+// new component's Awake, as the engine does; on an inactive object, Awake waits for SetActive(true). Physics.OverlapBoxNonAlloc is axis-aligned: its
 // orientation is not applied. Gizmos.DrawLine prints one line to standard output.
 using System;
 using System.Collections.Generic;
@@ -90,6 +90,8 @@ namespace UnityEngine
     public int layer;
     public Transform transform;
     private readonly List<Component> components = new List<Component>();
+    private readonly List<Component> asleep = new List<Component>();
+    private bool active = true;
 
     public GameObject(string name)
     {
@@ -103,8 +105,19 @@ namespace UnityEngine
       components.Add(component);
       if (component is Collider collider)
         Physics.colliders.Add(collider);
-      typeof(T).GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null);
+      asleep.Add(component);
+      SetActive(active);
       return component;
+    }
+
+    public void SetActive(bool value)
+    {
+      active = value;
+      if (!active)
+        return;
+      foreach (var component in asleep)
+        component.GetType().GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null);
+      asleep.Clear();
     }
 
     public T GetComponent<T>() where T : Component => components.Find(c => c is T) as T;
