@@ -1,7 +1,8 @@
 // A plain stand-in for the Unity engine, not the engine: only the members that src/, example/ and
 // tests/ call, so that the scripts build and run outside Unity. GameObject.AddComponent calls the
-// new component's Awake, as the engine does; on an inactive object, Awake waits for SetActive(true). Physics.OverlapBoxNonAlloc is axis-aligned: its
-// orientation is not applied. Gizmos.DrawLine prints one line to standard output.
+// new component's Awake, as the engine does; on an inactive object, Awake waits for SetActive(true).
+// Physics.OverlapBoxNonAlloc is axis-aligned: its orientation is not applied. Gizmos.DrawLine prints
+// one line to standard output.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
