@@ -161,11 +161,11 @@ namespace Fluxy
       var v0 = area.min;
       var v1 = area.max;
 
-      var c_1 = new Color(0, 1, 1, 1);
-      var c_2 = new Color(0, 1, 1, 0.2f);
-      var c_3 = new Color(0, 1, 1, 0.05f);
+      var outlineColor = new Color(0, 1, 1, 1);
+      var faintColor = new Color(0, 1, 1, 0.2f);
+      var fainterColor = new Color(0, 1, 1, 0.05f);
 
-      Gizmos.color = c_1;
+      Gizmos.color = outlineColor;
       Gizmos.DrawLine(new Vector3(v0.x, (v0.y + v1.y) * 0.5f, v0.z), new Vector3(v0.x, (v0.y + v1.y) * 0.5f, v1.z));
       Gizmos.DrawLine(new Vector3(v0.x, (v0.y + v1.y) * 0.5f, v1.z), new Vector3(v1.x, (v0.y + v1.y) * 0.5f, v1.z));
       Gizmos.DrawLine(new Vector3(v1.x, (v0.y + v1.y) * 0.5f, v1.z), new Vector3(v1.x, (v0.y + v1.y) * 0.5f, v0.z));
@@ -181,7 +181,7 @@ namespace Fluxy
       Gizmos.DrawLine(new Vector3(v1.x, v1.y, (v0.z + v1.z) * 0.5f), new Vector3(v0.x, v1.y, (v0.z + v1.z) * 0.5f));
       Gizmos.DrawLine(new Vector3(v0.x, v1.y, (v0.z + v1.z) * 0.5f), new Vector3(v0.x, v0.y, (v0.z + v1.z) * 0.5f));
 
-      Gizmos.color = c_2;
+      Gizmos.color = faintColor;
       Gizmos.DrawLine(new Vector3(v0.x, (v0.y + v1.y) * 0.5f, v1.z), new Vector3(v1.x, v0.y, (v0.z + v1.z) * 0.5f));
       Gizmos.DrawLine(new Vector3(v1.x, (v0.y + v1.y) * 0.5f, v1.z), new Vector3(v1.x, v1.y, (v0.z + v1.z) * 0.5f));
       Gizmos.DrawLine(new Vector3(v1.x, (v0.y + v1.y) * 0.5f, v0.z), new Vector3(v0.x, v1.y, (v0.z + v1.z) * 0.5f));
@@ -197,7 +197,7 @@ namespace Fluxy
       Gizmos.DrawLine(new Vector3(v0.x, (v0.y + v1.y) * 0.5f, v0.z), new Vector3((v0.x + v1.x) * 0.5f, v1.y, v0.z));
       Gizmos.DrawLine(new Vector3((v0.x + v1.x) * 0.5f, v1.y, v0.z), new Vector3(v1.x, (v0.y + v1.y) * 0.5f, v0.z));
 
-      Gizmos.color = c_3;
+      Gizmos.color = fainterColor;
       Gizmos.DrawLine(new Vector3(v0.x, (v0.y + v1.y) * 0.5f, v0.z), new Vector3((v0.x + v1.x) * 0.5f, v0.y, (v0.z + v1.z) * 0.5f));
       Gizmos.DrawLine(new Vector3(v0.x, (v0.y + v1.y) * 0.5f, v1.z), new Vector3((v0.x + v1.x) * 0.5f, v0.y, (v0.z + v1.z) * 0.5f));
       Gizmos.DrawLine(new Vector3(v1.x, (v0.y + v1.y) * 0.5f, v0.z), new Vector3((v0.x + v1.x) * 0.5f, v0.y, (v0.z + v1.z) * 0.5f));
