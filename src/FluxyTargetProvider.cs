@@ -143,8 +143,7 @@ namespace Fluxy
 
         // In the example, priority = 1 - 1.155, which is about -0.155. The value is not clamped,
         // so it can go below zero.
-        var priority = (1 - (w + d));
-        target.priority = priority;
+        target.priority = 1 - (w + d);
         targets.Add(target);
       }
 
